@@ -1,0 +1,16 @@
+using System.Html;
+using System.Runtime.CompilerServices;
+
+namespace Awaiter 
+{
+    [Imported]
+    public sealed class DynamicStyleSheet
+    {
+        public Element[] cssRules;
+        public string href;
+        public int length;
+
+        public Element[] rules;
+        public string title;
+    }
+}
