@@ -71,7 +71,7 @@ div.SytenexEditContent textarea {
                 else if (e.Which == 13)
                 {
                     if ((FinsihOnReturn && e.ShiftKey) || (!FinsihOnReturn && !e.ShiftKey)) return;
-                    e.CancelEvent();
+                    CancelEvent(e);
                     Ok(e);
                     Cont(e);
                 }
@@ -87,7 +87,7 @@ div.SytenexEditContent textarea {
             if(InlineStyle != null) Textarea.CSS(InlineStyle);
             Textarea.CSS(new Dictionary("height", ((int)Script.Literal("{0}.scrollHeight", Textarea[0])) + 1));
             Keys.FilterAll(Element);
-            Textarea.FocusElement();
+            FocusElement(Textarea);
         }
 
         [AlternateSignature]

@@ -31,7 +31,7 @@ namespace Sytenex
             jQueryAjaxOptions ao = new jQueryAjaxOptions();
 
             ao.Url = Uri.Join(Dirt.AppUrl, "file.getimg.php");
-            ao.Data = new Dictionary("Data", Serialization.Json.Stringify(new Dictionary("url", src, "type", type)));
+            ao.Data = new Dictionary("Data", System.Serialization.Json.Stringify(new Dictionary("url", src, "type", type)));
             ao.Type = "POST";
 
             ao.Success = delegate(object data, string textStatus, jQueryXmlHttpRequest request)

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Html;
 using jQueryApi;
 using Sytenex;
 

@@ -2,7 +2,6 @@ using System;
 using System.Html;
 using System.Runtime.CompilerServices;
 using jQueryApi;
-using Sytenex.Controls;
 namespace Sytenex.Classes {
 	public class Sizor : DragBase {
 		// Methods

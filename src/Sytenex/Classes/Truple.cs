@@ -174,9 +174,9 @@ namespace Sytenex.Classes
 
 		Truple BuildTruple(string type, string fieldName, Truple appendTo){
 			
-			string cname = fieldName.ParaSquishCase();
+			string cname = Strings.ParaSquishCase(fieldName);
 
-			appendTo = appendTo ?? Element;
+			appendTo = appendTo ?? (Truple)(object)Element;
 			
 			var tEl = jQuery.FromHtml(type);
 			if (tEl.Is("input,textarea,select,button"))	//	only 
@@ -201,7 +201,7 @@ namespace Sytenex.Classes
 
 		Truple BuildTrupleBtn(string type, string fieldName, Truple appendTo){
 
-			appendTo = appendTo ?? Element;
+			appendTo = appendTo ?? (Truple)(object)Element;
 
 			var tuple = new Truple()
 				.FromHtml("<div class='Truple'/>")
@@ -211,6 +211,12 @@ namespace Sytenex.Classes
 
 			return tuple;
 		}
+
+		#region Dups (replacements as ref Truple)
+		public Truple AddClass(string classNames) { return (Truple)(object)base.AddClass(classNames); }
+		public Truple AppendTo(Truple el) { return (Truple)(object)base.AppendTo(el); }
+		public Truple Append(jQueryObject el) { return (Truple)(object)base.Append(el); }
+		#endregion Dups
 
 		public new Truple FromHtml(string html)
 		{
