@@ -360,4 +360,44 @@ public static class jQueryJewlExtensions
     {
         return Css.Pint(jQuery.Current, prop);
     }
+
+    public static string SelecTo()
+    {
+        // Steps of tag:nth-child from the element up to the nearest ancestor with an id (or up to
+        // html), so jQuery(selector) finds the same element again.
+        string sel = "";
+        jQueryObject el = jQuery.Current;
+        while (el.Length > 0 && !el.Is("html"))
+        {
+            string id = el.GetAttribute("id");
+            if (!string.IsNullOrEmpty(id)) return "#" + id + sel;
+            sel = " > " + el[0].TagName.ToLowerCase() + ":nth-child(" + (el.Index() + 1) + ")" + sel;
+            el = el.Parent();
+        }
+        return "html" + sel;
+    }
+
+    public static jQueryObject CarotToEnd()
+    {
+        // The caret goes after the last character, with nothing selected.
+        if (jQuery.Current.Length == 0) return jQuery.Current;
+        int end = jQuery.Current.GetValue().Length;
+        jQuery.Current[0].SetField("selectionStart", end);
+        jQuery.Current[0].SetField("selectionEnd", end);
+        return jQuery.Current;
+    }
+
+    public static Dictionary GetStyles()
+    {
+        // Every computed style of the first element by name, in the form CSS() takes.
+        var styles = new Dictionary();
+        if (jQuery.Current.Length == 0) return styles;
+        object cs = Script.Literal("window.getComputedStyle({0})", jQuery.Current[0]);
+        for (int i = 0; i < (int)Script.Literal("{0}.length", cs); i++)
+        {
+            string name = (string)Script.Literal("{0}[{1}]", cs, i);
+            styles[name] = Script.Literal("{0}.getPropertyValue({1})", cs, name);
+        }
+        return styles;
+    }
 }

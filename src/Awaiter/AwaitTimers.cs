@@ -46,10 +46,18 @@ namespace Awaiter
 
         public void StartDelayedSpinner()
         {
+            // One spinner however often this is called: after 1300 ms, as FileBlobBase.GetDirAw
+            // waits, the document's "Spinner" event turns it on and _delayedSpinner becomes -1.
+            if (_delayedSpinner != 0) return;
+            _delayedSpinner = Window.SetTimeout(() => { _delayedSpinner = -1; Await.Trigger("Spinner", true); }, 1300);
         }
 
         public void StopDelayedSpinner()
         {
+            // A spinner that is on is turned off; one still waiting never starts.
+            if (_delayedSpinner == -1) Await.Trigger("Spinner", false);
+            else Window.ClearTimeout(_delayedSpinner);
+            _delayedSpinner = 0;
         }
     }
 }

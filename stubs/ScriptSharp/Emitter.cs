@@ -543,7 +543,7 @@ sealed class Emitter
                     return $"{Self(lea.Expression)}.set_item({key}, {right})";
                 }
                 if (a.IsKind(SyntaxKind.CoalesceAssignmentExpression))
-                    return $"{Expr(a.Left)} = ss.nz({Expr(a.Left)}, () => {Arg(a.Right)})";
+                    return $"{Expr(a.Left)} = ss.nz({Expr(a.Left)}, () => ({Expr(a.Right)}))";
                 return $"{Expr(a.Left)} {a.OperatorToken.Text} {Expr(a.Right)}";
             }
             case BinaryExpressionSyntax b:
@@ -583,7 +583,7 @@ sealed class Emitter
         switch (b.Kind())
         {
             case SyntaxKind.CoalesceExpression:
-                return $"ss.nz({Expr(b.Left)}, () => {Arg(b.Right)})";
+                return $"ss.nz({Expr(b.Left)}, () => ({Expr(b.Right)}))";
             case SyntaxKind.IsExpression:
                 return $"ss.isOf({Expr(b.Left)}, {TypeName((INamedTypeSymbol)_model.GetTypeInfo(b.Right).Type)})";
             case SyntaxKind.AsExpression:

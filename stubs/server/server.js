@@ -128,7 +128,9 @@ function start(port, dataDir, host) {
                 return send(200, 'application/javascript', `window.${BackOffice[url.pathname]} = { standIn: true };`);
             const file = staticFile(url.pathname);
             if (!file || !fs.existsSync(file) || !fs.statSync(file).isFile()) return send(404, 'text/plain', 'not found');
-            send(200, Types[path.extname(file).toLowerCase()] || 'application/octet-stream', fs.readFileSync(file));
+            // ?delay=ms answers a file late, as a slow network would.
+            setTimeout(() => send(200, Types[path.extname(file).toLowerCase()] || 'application/octet-stream', fs.readFileSync(file)),
+                Number(url.searchParams.get('delay')) || 0);
         });
     });
     return new Promise(resolve => server.listen(port, host || '127.0.0.1', () => resolve(server)));

@@ -72,6 +72,7 @@ namespace jQueryApi
         [ScriptName("scrollTop")] public extern int GetScrollTop();
         [ScriptName("scrollLeft")] public extern int GetScrollLeft();
         public extern bool Is(string selector);
+        public extern int Index();
         public extern jQueryObject Closest(string selector);
         public extern jQueryObject Children();
         public extern jQueryObject Children(string selector);
