@@ -7,6 +7,7 @@ const os = require('os');
 const path = require('path');
 const { chromium } = require('playwright-core');
 const { start } = require('../stubs/server/server.js');
+const graph = require('../stubs/facebook/graph.js');
 
 (async () => {
     const dataDir = fs.mkdtempSync(path.join(os.tmpdir(), 'sytenex-data-'));
@@ -17,6 +18,12 @@ const { start } = require('../stubs/server/server.js');
         args: ['--headless', '--no-sandbox', '--disable-gpu', '--disable-background-networking', '--disable-component-update',
             '--disable-sync', '--no-first-run', '--disable-quic'] });
     const page = await browser.newPage();
+    // The Facebook SDK and graph are sign-in services: their stand-ins in stubs/facebook answer here.
+    await page.route('**/connect.facebook.net/**', route => route.fulfill({ path: path.join(__dirname, '..', 'stubs', 'facebook', 'sdk.js'), contentType: 'application/javascript' }));
+    await page.route('https://graph.facebook.com/**', route => {
+        const answer = graph(route.request().url());
+        route.fulfill({ status: 200, contentType: answer.type, body: answer.body });
+    });
     let passed = 0, failed = 0;
     const finished = new Promise(resolve => {
         page.exposeFunction('__testDone', t => {

@@ -189,16 +189,17 @@ namespace Sytenex.Classes
 
 			if (aNums == null)
 			{
-				// try for #abc or #aabbcc
-				rx = new RegularExpression(@"#([\da-f])([\da-f])([\da-f])", "i");
+				// try for #aabbcc or #abc
+				rx = new RegularExpression(@"#([\da-f][\da-f])([\da-f][\da-f])([\da-f][\da-f])", "i");
 				aNums = rx.Exec(txt);
 				if (aNums == null)
-				    aNums = new RegularExpression(@"#([\da-f][\da-f])([\da-f][\da-f])([\da-f][\da-f])", "i").Exec(txt);
+				    aNums = new RegularExpression(@"#([\da-f])([\da-f])([\da-f])", "i").Exec(txt);
 				if (aNums != null)
 				{
-					aNums[1] = int.Parse(aNums[1], 16).ToString();
-					aNums[2] = int.Parse(aNums[2], 16).ToString();
-					aNums[3] = int.Parse(aNums[3], 16).ToString();
+					// A single digit d stands for dd, so #abc is #aabbcc.
+					aNums[1] = (int.Parse(aNums[1], 16) * (aNums[1].Length == 1 ? 17 : 1)).ToString();
+					aNums[2] = (int.Parse(aNums[2], 16) * (aNums[2].Length == 1 ? 17 : 1)).ToString();
+					aNums[3] = (int.Parse(aNums[3], 16) * (aNums[3].Length == 1 ? 17 : 1)).ToString();
 				}
 			}
 
