@@ -88,6 +88,7 @@ namespace jQueryApi
         public extern jQueryObject Live(string events, jQueryEventHandler fn);
         public extern jQueryObject Die(string events);
         public extern jQueryObject Trigger(string name);
+        public extern jQueryObject Trigger(jQueryEvent e);
         public extern jQueryObject Trigger(string name, object arg);
         public extern jQueryObject Click();
         public extern jQueryObject Click(jQueryEventHandler fn);
