@@ -721,10 +721,8 @@ namespace Awaiter {
             // Parallel steps are never removed from their list, so each Commit runs them all
             // again.
             _queCount = _parallelActions == null ? 0 : _parallelActions.Count;
-            // When there are no serial steps, _count is set to zero even if parallel steps are
-            // queued. Their Done calls then push it below zero, and Next still finishes because it
-            // checks for _count <= 0.
-            _count = _serialActions == null ? 0 : _serialActions.Count + _queCount;
+            // Every step, serial or parallel, must call Done before the chain finishes.
+            _count = (_serialActions == null ? 0 : _serialActions.Count) + _queCount;
 
             return DoActions();
         }

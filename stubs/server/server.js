@@ -115,7 +115,11 @@ function start(port, dataDir, host) {
         req.on('data', c => { body += c; });
         req.on('end', () => {
             const url = new URL(req.url, 'http://127.0.0.1/');
-            const send = (code, type, text) => { res.writeHead(code, { 'Content-Type': type, 'Cache-Control': 'no-store' }); res.end(text); };
+            // ?delay=ms answers late, as a slow network or server would.
+            const send = (code, type, text) => setTimeout(() => {
+                res.writeHead(code, { 'Content-Type': type, 'Cache-Control': 'no-store' });
+                res.end(text);
+            }, Number(url.searchParams.get('delay')) || 0);
             const php = /\/App\/([\w.]+)\.php$/i.exec(url.pathname);
             if (php && app[php[1]]) {
                 const q = Object.assign(querystring.parse(url.search.slice(1)), querystring.parse(body));
@@ -128,9 +132,7 @@ function start(port, dataDir, host) {
                 return send(200, 'application/javascript', `window.${BackOffice[url.pathname]} = { standIn: true };`);
             const file = staticFile(url.pathname);
             if (!file || !fs.existsSync(file) || !fs.statSync(file).isFile()) return send(404, 'text/plain', 'not found');
-            // ?delay=ms answers a file late, as a slow network would.
-            setTimeout(() => send(200, Types[path.extname(file).toLowerCase()] || 'application/octet-stream', fs.readFileSync(file)),
-                Number(url.searchParams.get('delay')) || 0);
+            send(200, Types[path.extname(file).toLowerCase()] || 'application/octet-stream', fs.readFileSync(file));
         });
     });
     return new Promise(resolve => server.listen(port, host || '127.0.0.1', () => resolve(server)));

@@ -464,7 +464,8 @@ namespace Sytenex.Classes {
             string fullKey = partitionKey;
             // The directory spinner only appears when the listing takes longer than 1300 ms; both
             // callbacks clear the timer and hide the spinner.
-            var spinnerTimer = Window.SetTimeout(()=>{Await.Trigger("Spinner", true);},1300);
+            bool spun = false;
+            var spinnerTimer = Window.SetTimeout(()=>{spun = true; Await.Trigger("Spinner", true);},1300);
             Dictionary parms = new Dictionary();
             parms["password"] = Password;
             parms["path"] = partitionKey;
@@ -477,7 +478,7 @@ namespace Sytenex.Classes {
                 Success = delegate(object data, string textStatus, jQueryXmlHttpRequest request1) {
                     SvCnt--;
                     Window.ClearTimeout(spinnerTimer);
-                    DomElement.Trigger("Spinner", false);
+                    if (spun) Await.Trigger("Spinner", false);
                     try {
                         awp.Result = data;
                         var result = (PkgResult)data;
@@ -493,7 +494,7 @@ namespace Sytenex.Classes {
                 Error = delegate(jQueryXmlHttpRequest request, string textStatus, Exception error) {
                     SvCnt--;
                     Window.ClearTimeout(spinnerTimer);
-                    DomElement.Trigger("Spinner", false);
+                    if (spun) Await.Trigger("Spinner", false);
                     var exx = Exceptions.AjaxError("Ajax Load Error", fullKey, request, textStatus, fnArgs);
                     // DebugOnly - while cache clearing, ignore Fb errors
                     if (ErrorReloading(exx)) return;
@@ -595,20 +596,21 @@ namespace Sytenex.Classes {
         #region List Functions
 
         /// <summary>
-        /// Stores a list as its JSON array without the outer brackets, one object per line, which
+        /// Stores a list as its JSON array without the outer brackets, one object per line, each
+        /// followed by a separator, which
         /// is the form CleanListData and LoadListAw read back and AddListItemAw appends to.
         /// </summary>
         public static string SimpleList(Object list) {
             string s = Json.Stringify(list);
             s = s.ReplaceRegex(DomElement.RegMe(@"/^\[(.*)\]$/"), "$1");
             s = s.Replace("},{", "},\r\n{");
-            return s;
+            return s + ",\r\n";
         }
 
         public static void AddListItemAw(Await awp, string partitionKey, string rowKey, Object item) {
-            // Appends one JSON item to the file; items are later separated by the comma handling
-            // in LoadListAw only if the stored text already ends with a separator.
-            AppendBlobStringAw(awp, partitionKey, rowKey, "result", Json.Stringify(item));
+            // Appends one JSON item and a separator to the file; CleanListData drops the last
+            // separator when LoadListAw reads the list back.
+            AppendBlobStringAw(awp, partitionKey, rowKey, "result", Json.Stringify(item) + ",\r\n");
         }
 
         public static void LoadListAw(Await awp, string partitionKey, string rowKey) {
