@@ -35,6 +35,7 @@ const graph = require('../stubs/facebook/graph.js');
     });
     await page.addInitScript(() => {
         window.addEventListener('DOMContentLoaded', () => {
+            if (window !== window.top) return;
             const errors = [];
             QUnit.config.testTimeout = 20000;
             QUnit.log(d => { if (!d.result) errors.push(`${d.message || ''}${'expected' in d ? ` (expected ${JSON.stringify(d.expected)}, got ${JSON.stringify(d.actual)})` : ''}${d.source ? '\n         ' + d.source.split('\n')[0] : ''}`); });

@@ -26,10 +26,11 @@ namespace Sytenex
         {
             get
             {
-                // Reports an error when read before being set, so AppUrl also yields null then.
+                // Reports an error to the console when read before being set (saving it would need
+                // AppUrl, which reads this), so AppUrl also yields null then.
                 if (_pluginUrl == null)
                 {
-                    Inform.Error("Dirt PluginUrl is null");
+                    Inform.RawError("Dirt PluginUrl is null");
                     return null;
                 }
                 return _pluginUrl;
