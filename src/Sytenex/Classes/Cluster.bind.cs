@@ -350,6 +350,7 @@ namespace Sytenex.Classes {
 
     public Actor UnfollowMouse() {
       ResetTimers();
+      StopScript();
       if (FollowDelegate != null) {
         FollowDelegate = null;
         jQuery.FromObject(Window.Self).Unbind("mousemove.actor");

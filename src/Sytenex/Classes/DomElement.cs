@@ -431,9 +431,9 @@ namespace Sytenex.Classes
                     break;
             }
             // A negative maxWait is an absolute deadline carried over from an earlier poll, not a
-            // duration. A zero maxWait means 5000 ms from now. For example, maxWait 2000 at time T
+            // duration. A zero or missing maxWait means 5000 ms from now. For example, maxWait 2000 at time T
             // gives the deadline T+2000, and retries pass -(T+2000) so the deadline stays fixed.
-            var dt = maxWait < 0 ? -maxWait : new Date().GetTime() + (maxWait == 0 ? 5000 : maxWait);
+            var dt = maxWait < 0 ? -maxWait : new Date().GetTime() + Script.Value(maxWait, 5000);
             // Polls every 13 ms until the condition holds or the deadline passes. fn runs once
             // either way, so it must check for itself whether the condition was met.
             if (new Date().GetTime() <= dt && !ok)
