@@ -101,6 +101,7 @@ div.SytenexEditContent textarea {
         public virtual void Destroy()
         {
             Element.Remove();
+            if (UseGlass) Cluster.GlassOff(true);
         }
 
         protected virtual void Ok(jQueryEvent e)

@@ -245,7 +245,7 @@ div.PnxPop.SytenexPopInfo div.SytenexPopHandle {
             Element.CSS(new Dictionary("opacity", .01)).Show();
             // Top and Left both zero means "not set": centred horizontally, 150px below the window
             // top. A real position of 0,0 therefore cannot be requested.
-            if (Opt.Top == 0 && Opt.Left == 0) Element.Plugin<Jewl>().Position(new Dictionary("my", "center top", "at", "center top", "of", Window.Self, "offset", "0 150"));
+            if (Opt.Top == 0 && Opt.Left == 0) Element.Plugin<Jewl>().Position(new Dictionary("my", "center top", "at", "center top+150", "of", Window.Self));
             else Element.CSS(new Dictionary("top", Opt.Top, "left", Opt.Left));
             // Clearing opacity restores the stylesheet value before the fade-in.
             Element.CSS(new Dictionary("opacity", "")).Hide();

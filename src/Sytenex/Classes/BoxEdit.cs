@@ -113,6 +113,7 @@ namespace Sytenex.Classes
         void FinishEv(jQueryEvent e)
         {
             DomElement.CancelEvent(e);
+            Cluster.GlassOff(true);
             Hide();
             if (_el != null) _el.CSS(new Dictionary("visibility", "visible"));
         }
