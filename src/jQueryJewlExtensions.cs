@@ -30,7 +30,7 @@ public static class jQueryJewlExtensions
 	{
 		if (jQuery.Current.Is("input[type=text],input[type=password],textarea,select"))
 		{
-			if (jQuery.Current.Is("textarea,"))
+			if (jQuery.Current.Is("textarea"))
 				jQuery.Current.Html(txt);
 			else
 				jQuery.Current.Attribute("value", txt); // .Value() no good!

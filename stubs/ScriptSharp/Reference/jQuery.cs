@@ -76,6 +76,7 @@ namespace jQueryApi
         public extern jQueryObject Closest(string selector);
         public extern jQueryObject Children();
         public extern jQueryObject Children(string selector);
+        public extern jQueryObject First();
         public extern jQueryObject Last();
         public extern jQueryObject Parent();
         public extern jQueryObject Parent(string selector);
