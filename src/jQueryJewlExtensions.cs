@@ -380,7 +380,6 @@ public static class jQueryJewlExtensions
     public static jQueryObject CarotToEnd()
     {
         // The caret goes after the last character, with nothing selected.
-        if (jQuery.Current.Length == 0) return jQuery.Current;
         int end = jQuery.Current.GetValue().Length;
         jQuery.Current[0].SetField("selectionStart", end);
         jQuery.Current[0].SetField("selectionEnd", end);
@@ -391,7 +390,6 @@ public static class jQueryJewlExtensions
     {
         // Every computed style of the first element by name, in the form CSS() takes.
         var styles = new Dictionary();
-        if (jQuery.Current.Length == 0) return styles;
         object cs = Script.Literal("window.getComputedStyle({0})", jQuery.Current[0]);
         for (int i = 0; i < (int)Script.Literal("{0}.length", cs); i++)
         {
