@@ -709,17 +709,11 @@ sealed class Emitter
         }
         if (full.StartsWith("System.Collections.Generic.Dictionary")) return "{}";
         if (full.StartsWith("System.Collections.Generic.List")) return "[]";
-        string obj;
-        if (IsLibrary(type) && AttrArg(type, "ScriptName") == "Object")
-        {
-            var inits = oc.Initializer?.Expressions.OfType<AssignmentExpressionSyntax>()
-                .Select(a => $"{MemberName(_model.GetSymbolInfo(a.Left).Symbol)}: {Expr(a.Right)}") ?? Enumerable.Empty<string>();
-            return "{ " + string.Join(", ", inits) + " }";
-        }
-        obj = $"new {TypeName(type)}({string.Join(", ", args.Select(Expr))})";
-        if (oc.Initializer == null) return obj;
-        var vals = oc.Initializer.Expressions.OfType<AssignmentExpressionSyntax>()
-            .Select(a => $"{MemberName(_model.GetSymbolInfo(a.Left).Symbol)}: {Expr(a.Right)}");
-        return $"ss.init({obj}, {{ {string.Join(", ", vals)} }})";
+        // An object initializer is an object literal of the members' script names.
+        var fields = "{ " + string.Join(", ", (oc.Initializer?.Expressions ?? default).OfType<AssignmentExpressionSyntax>()
+            .Select(a => $"{MemberName(_model.GetSymbolInfo(a.Left).Symbol)}: {Expr(a.Right)}")) + " }";
+        if (IsLibrary(type) && AttrArg(type, "ScriptName") == "Object") return fields;
+        var obj = $"new {TypeName(type)}({string.Join(", ", args.Select(Expr))})";
+        return oc.Initializer == null ? obj : $"ss.init({obj}, {fields})";
     }
 }
