@@ -387,8 +387,10 @@ namespace Awaiter {
 
         private void LoadScriptWait(string url) {
             // This polls every 13 ms until the script's success callback marks the url as true. If
-            // the load fails, the entry stays false and the poll keeps going, while ThrowEx is
-            // raised separately.
+            // the load fails, the error callback removes the entry and the poll ends here.
+            if (!Scripts.ContainsKey(url)) {
+                return;
+            }
             if (!Scripts[url]) {
                 AwaitTimer.StartDelayedSpinner();
                 AwaitTimer.SetTimeout(delegate { LoadScriptWait(url); }, 13);
@@ -825,6 +827,9 @@ namespace Awaiter {
                         Scripts[url] = true;
                     };
                     opts.Error = delegate(jQueryXmlHttpRequest request, string textStatus, Exception error) {
+                        // A failed url is forgotten, so a later LoadScript of it tries again.
+                        Scripts.Remove(url);
+                        my.AwaitTimer.StopDelayedSpinner();
                         my.ThrowEx(Exceptions.AjaxError("Ajax Load Error", url, request, textStatus, fnArgs));
                     };
 

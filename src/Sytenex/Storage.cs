@@ -64,7 +64,7 @@ namespace Sytenex
 					v = "@@object@@" + Strings.FnStringify(v);
 					break;
 				default:
-					v = v.ToString();
+					v = "" + v;
 					break;
 			}
 			store.SetItem(n, v);

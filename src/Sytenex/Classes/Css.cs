@@ -96,7 +96,7 @@ namespace Sytenex.Classes
         {
             if (txt == null) return null;
             Color color = Css.GetColor(txt);
-            return int.Parse((color.opacity * 100).ToString()).ToString();
+            return Math.Round(color.opacity * 100).ToString();
         }
 
         public static bool IsPartialColor(string txt)
@@ -112,7 +112,7 @@ namespace Sytenex.Classes
 			while (int.Parse(AlphaPercent(c)) == 0)
 			{
 				el = el.Parent();
-				if (el == null) return jQuery.Select("body").GetCSS("background-color");
+				if (el == null || !el.Is("*")) return jQuery.Select("body").GetCSS("background-color");
 				c = el.GetCSS("background-color");
 			}
 			return c;

@@ -72,7 +72,7 @@ namespace Sytenex.Classes
             if((bool)Type.GetField(ex, "mylogged") || ex.Message.IndexOf(IsLoggedTxt) != -1) return;
             try {
                 if(msg.IndexOf(((object)ex).ToString()) == -1) msg += " : " + ex;
-                Inform.Error(msg);
+                Inform.RawError(msg);
                 Type.SetField(ex, "mylogged", true);
                 msg += IsLoggedTxt;
                 SaveLog("errors", msg);

@@ -70,7 +70,7 @@ namespace Sytenex.Classes
         
         public static string AddPair(string uri, string name, string value) { var dc = Pairs(Query(uri)); dc[name] = value; return Path(uri) + "?" + Serialize(dc); }
       
-        public static string ParseFromCss(string css) { return (((RegularExpression)Script.Literal(@"/url\((.*)\)/g")).Exec(css ?? "")[1] ?? "").Trim(); }
+        public static string ParseFromCss(string css) { return ((((RegularExpression)Script.Literal(@"/url\((.*)\)/g")).Exec(css ?? "") ?? new string[0])[1] ?? "").Trim(); }
     
         public static string BumpVersion() { var r = new Date().GetTime().ToString(); Storage.SetLocal("MasterVersionId", r); return r; }
 

@@ -153,6 +153,14 @@ namespace Sytenex.Tests
 					Assert.IsTrue(spun, "the spinner shows while the script is slow to load");
 					Assert.AreEqual(Script.Literal("window.FixtureSlowLoaded"), true, "the script loaded");
 					Assert.AreEqual(jQuery.Select("#HiderSpinner").Length, 0, "and the spinner is gone once it has");
+				})
+				.LoadScript(Fixtures + "missing.js")
+				.HandleDl("Ajax Load Error", aw => { aw["failures"] = (int)(aw["failures"] ?? 0) + 1; aw.Done(); })
+				.LoadScript(Fixtures + "missing.js")
+				.Sleep(1400)
+				.AddDx(aw => {
+					Assert.AreEqual(aw["failures"], 2, "a missing script goes to the handler, and a later load of it tries again");
+					Assert.AreEqual(jQuery.Select("#HiderSpinner").Length, 0, "and its poll stops, so the delayed spinner never shows");
 					TestEngine.ResumeOnAsyncCompleted();
 				})
 				.Commit();

@@ -19,9 +19,13 @@ namespace Sytenex.Tests
 			Assert.AreEqual(Css.GetColor("transparent").ToString() + Css.GetColor("junk").ToString(), "rgba(0, 0, 0, 0)rgba(0, 0, 0, 1)", "transparent, and black for what it cannot read");
 			Assert.AreEqual(Css.Fade("rgba(0, 0, 0, 0.8)", 0.3) + Css.Fade("#000", 2), "rgba(0, 0, 0, 0.5)rgba(0, 0, 0, 0)", "Fade lowers the opacity down to 0");
 			Assert.IsTrue(Css.AlphaPercent("rgba(0,0,0,0.25)") == "25" && Css.AlphaPercent(null) == null, "AlphaPercent");
+			Assert.AreEqual(Css.AlphaPercent("rgba(0,0,0,0.29)") + Css.AlphaPercent("rgba(0,0,0,0.57)") + Css.AlphaPercent("rgba(0,0,0,0.58)"), "295758", "AlphaPercent rounds");
 			Assert.IsTrue(Css.IsPartialColor("rgba(1,1,1,0.5)") && !Css.IsPartialColor("#fff") && !Css.IsPartialColor(null), "IsPartialColor");
 			jQueryObject outer = jQuery.FromHtml("<div style='background-color: rgb(255, 0, 0)'><p>x</p></div>").AppendTo(Document.Body);
 			Assert.AreEqual(Css.RealBgColor(outer.Find("p")), "rgb(255, 0, 0)", "RealBgColor climbs to the first opaque background");
+			outer.Remove();
+			outer = jQuery.FromHtml("<p>y</p>").AppendTo(Document.Body);
+			Assert.AreEqual(Css.RealBgColor(outer), jQuery.Select("body").GetCSS("background-color"), "and with no coloured ancestor gives the body's colour");
 			outer.Remove();
 		}
 

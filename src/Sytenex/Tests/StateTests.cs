@@ -34,6 +34,8 @@ namespace Sytenex.Tests
 			Assert.AreEqual(((Dictionary)((Dictionary)Storage.GetLocal("StTest.obj"))["b"])["c"], "d", "an object comes back as an object");
 			Assert.IsTrue((bool)Storage.GetLocal("StTest.true") == true && Storage.GetLocal("StTest.false") == (object)false, "booleans come back as booleans");
 			Assert.IsTrue(Script.IsNull(Storage.GetLocal("StTest.null")), "null comes back as null");
+			Storage.SetLocal("StTest.undefined", Script.Literal("undefined"));
+			Assert.IsTrue(Window.LocalStorage.GetItem("StTest.undefined") == (object)"undefined" && Type.GetScriptType(Storage.GetLocal("StTest.undefined")) == "undefined", "undefined is stored and comes back as undefined");
 			Assert.AreEqual(Storage.GetSession("StTest.text"), "hello", "session storage keeps text");
 			Assert.IsTrue(Storage.CompareLocal("StTest.obj", new Dictionary("a", 1, "b", new Dictionary("c", "d"))), "CompareLocal compares the stored object");
 			Assert.IsFalse(Storage.CompareObjects(null, null) || Storage.CompareObjects(new Dictionary("a", 1), new Dictionary("a", 2)), "CompareObjects: null never equals, other values differ");
@@ -160,6 +162,11 @@ namespace Sytenex.Tests
 				.AddAw(FileBlobBase.RetrieveBlobStringAw, "db/logs", "testlog")
 				.AddDx(aw => {
 					Assert.IsTrue(((string)aw.Result).IndexOf("\"m\":\"saved line\"") != -1, "SaveLog appends to the server's log file: " + aw.Result);
+				})
+				.AddAw(FileBlobBase.RetrieveBlobStringAw, "db/logs", "errors")
+				.AddDx(aw => {
+					string errors = (string)aw.Result;
+					Assert.IsTrue(errors.Split("first : Error: Plain").Length == 2 && errors.IndexOf("first : Error: Plain" + Exceptions.IsLoggedTxt) != -1, "LogException saves an error once, with its marker: " + errors);
 					TestEngine.ResumeOnAsyncCompleted();
 				})
 				.Commit();

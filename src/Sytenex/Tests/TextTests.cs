@@ -65,6 +65,7 @@ namespace Sytenex.Tests
 			Assert.AreEqual(Uri.Serialize(new Dictionary("a", "x y", "b", 2)), "a=x%20y&b=2", "Serialize");
 			Assert.AreEqual(Uri.AddPair("p?a=1", "b", "2"), "p?a=1&b=2", "AddPair");
 			Assert.AreEqual(Uri.ParseFromCss("url( img/a.png )"), "img/a.png", "ParseFromCss");
+			Assert.IsTrue(Uri.ParseFromCss(null) == "" && Uri.ParseFromCss("none") == "", "ParseFromCss without a url is empty");
 			Assert.IsTrue(Uri.IsHttp("HTTPS://x") && !Uri.IsHttp("/x"), "IsHttp");
 			Assert.AreEqual(Uri.Host, Window.Location.Protocol + "//" + Window.Location.HostnameAndPort, "Host");
 			Assert.AreEqual(Json.Stringify(Uri.QueryData), "{}", "QueryData of a page without a query");
