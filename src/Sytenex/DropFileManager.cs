@@ -51,6 +51,8 @@ namespace Sytenex
                 };
             reader.onloadend = delegate(LReaderEvent e)
                 {
+                    // A file that failed went to onerror only.
+                    if (Script.Literal("{0}.error", e.target) != null) return;
                     if (fn != null) fn(file, (string)Script.Literal("{0}.result", e.target));
 
                     if ((_uploadCnt -= 1) <= 0)

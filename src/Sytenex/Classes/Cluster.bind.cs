@@ -105,8 +105,8 @@ namespace Sytenex.Classes {
         Defer(() => spnr.Plugin<Jewl>().Position(new Dictionary("my", "center", "at", "center", "of", Window.Self)), -1);
       } else {
         if (--_spinnerCnt > 0) return;
-        // This clamps the count back to zero so that an extra "off" does not drive it negative.
-        _spinnerCnt = 0;
+        // An extra "off" clamps the count back to zero and changes nothing else.
+        if (_spinnerCnt < 0) { _spinnerCnt = 0; return; }
         Hider(false);
         jQuery.Select("#HiderSpinner").Remove();
       }

@@ -158,28 +158,32 @@ namespace Sytenex.Classes
             // itself otherwise.
             var el = jQuery.Select(".Jar", Element);
             el = el.Length > 0 ? el : Element;
-            el.FadeOut(ms, () => { awp.Done(); });}
+            int n = el.Length;
+            el.FadeOut(ms, () => { if (--n == 0) awp.Done(); });}
 
         [AlternateSignature]public extern void FadeInAw(Await awp);
         public void FadeInAw(Await awp, int ms)
         {   ms = Script.Value(ms, SlideDown);
             var el = jQuery.Select(".Jar", Element);
             el = el.Length > 0 ? el : Element;
-            el.FadeIn(ms, () => { awp.Done(); });}
+            int n = el.Length;
+            el.FadeIn(ms, () => { if (--n == 0) awp.Done(); });}
 
         [AlternateSignature]public extern void SlideDownAw(Await awp);
         public void SlideDownAw(Await awp, int ms)
         {   ms = Script.Value(ms, SlideDown);
             var el = jQuery.Select(".Jar", Element);
             el = el.Length > 0 ? el : Element;
-            el.SlideDown(ms, () => { awp.Done(); });}
+            int n = el.Length;
+            el.SlideDown(ms, () => { if (--n == 0) awp.Done(); });}
 
         [AlternateSignature]public extern void SlideUpAw(Await awp);
         public void SlideUpAw(Await awp, int ms)
         {   ms = Script.Value(ms, SlideDown);
             var el = jQuery.Select(".Jar", Element);
             el = el.Length > 0 ? el : Element;
-            el.SlideUp(ms, () => { awp.Done(); });}
+            int n = el.Length;
+            el.SlideUp(ms, () => { if (--n == 0) awp.Done(); });}
 
         public void HideJar()
         {

@@ -58,6 +58,7 @@ namespace Sytenex.Classes
         protected virtual void MousedownEv(jQueryEvent e)
         {
             ev = e;
+            cancelled = false;
             DomElement.CancelEvent(e);
 
             if (dynamicElement != null) element = dynamicElement();

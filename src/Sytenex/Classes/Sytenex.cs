@@ -42,6 +42,7 @@ namespace Sytenex.Classes {
 			}
 			protected override void CancelEv (jQueryEvent e) {
 				this.element.Width(this.StartWd).Height(this.StartHt);
+				this.SetHandle(this);
 				base.CancelEv(e);
 			}
 		// Properties

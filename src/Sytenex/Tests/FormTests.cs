@@ -26,7 +26,9 @@ namespace Sytenex.Tests
 		public void SizorResizesAnImage()
 		{
 			jQueryObject img = jQuery.FromHtml("<img src='" + Sizor.GenericHandleUrl + "' style='position:absolute;top:100px;left:100px;width:100px;height:50px'/>").AppendTo(Document.Body);
-			Sizor.AttachTo(img);
+			Sizor sizor = Sizor.AttachTo(img);
+			string stops = "";
+			sizor.stop = db => { stops += db.cancelled ? "cancelled " : "done "; };
 			jQueryObject handle = img.Next(".GenericSizorHandle");
 			Assert.AreEqual(handle.GetAttribute("src") + " " + handle.GetAttribute("title"), Dirt.SytenexPluginUrl + "images/sizor.png drag to resize", "AttachTo puts a handle after the element");
 			handle.Trigger(PageTests.Mouse("mousedown", 200, 150, new Dictionary()));
@@ -43,6 +45,10 @@ namespace Sytenex.Tests
 			Body(StateTests.Key(27, new Dictionary()));
 			Body(PageTests.Mouse("mousemove", 400, 400, new Dictionary()));
 			Assert.AreEqual(img.GetWidth() + "x" + img.GetHeight(), "150x300", "Escape restores the size and ends the drag");
+			Assert.AreEqual(handle.GetCSS("left") + " " + handle.GetCSS("top"), "249px 399px", "and puts the handle back on the restored corner");
+			handle.Trigger(PageTests.Mouse("mousedown", 249, 399, new Dictionary()));
+			Body(PageTests.Mouse("mouseup", 249, 399, new Dictionary()));
+			Assert.AreEqual(stops, "done cancelled done ", "stop is told of a cancel, and the next drag is not cancelled");
 			jQueryObject div = jQuery.FromHtml("<div style='width:100px;height:50px'/>").AppendTo(Document.Body);
 			Sizor.AttachTo(div);
 			div.Next(".GenericSizorHandle").Trigger(PageTests.Mouse("mousedown", 100, 50, new Dictionary()));
@@ -64,6 +70,15 @@ namespace Sytenex.Tests
 					.AddDl(aw => new DropFileManager().ReadLocalFilesAw(aw, dr.files, (f, data) => { aw["read"] = f.name + " " + data; }))
 					.AddDx(aw => {
 						Assert.AreEqual(aw["read"], "h.txt data:text/plain;base64,aGVsbG8=", "dropped files are read as data urls");
+						aw["read"] = null;
+						// The next read fails as a browser's does: error, then loadend.
+						Script.Literal("(function (p, read) { p.readAsDataURL = function () { var r = this; p.readAsDataURL = read; Object.defineProperty(r, 'error', { value: { code: 1 } }); setTimeout(function () { r.dispatchEvent(new ProgressEvent('error')); r.dispatchEvent(new ProgressEvent('loadend')); }, 1); }; })(FileReader.prototype, FileReader.prototype.readAsDataURL)");
+					})
+					.AddDl(aw => new DropFileManager().ReadLocalFilesAw(aw, dr.files, (f, data) => { aw["read"] = f.name; }))
+					.HandleDl("Ajax Load Error", aw => { aw["failed"] = (int)(aw["failed"] ?? 0) + 1; aw.Done(); })
+					.Sleep(50)
+					.AddDx(aw => {
+						Assert.IsTrue(aw["failed"] == (object)1 && aw["read"] == null, "a file that can't be read goes only to the error");
 						zone.Remove();
 						TestEngine.ResumeOnAsyncCompleted();
 					})

@@ -111,8 +111,9 @@ namespace Sytenex.Tests
 		{
 			jQueryObject tall = jQuery.FromHtml("<div style='height:3000px'/>").AppendTo(Document.Body);
 			jQueryObject far = jQuery.FromHtml("<p style='position:absolute;top:2000px;height:10px;margin:0'>far</p>").AppendTo(Document.Body);
-			DomElement de = new DomElement().FromHtml("<div><span class='Jar'>j</span></div>");
+			DomElement de = new DomElement().FromHtml("<div><span class='Jar'>j</span><span class='Jar'>k</span></div>");
 			de.Element.AppendTo(Document.Body);
+			long start = 0;
 			new Await()
 				.AddAw(DomElement.ScrollToPosAw, 500)
 				.AddDx(aw => { Assert.AreEqual(DomElement.DocumentScrollTop(), 500, "ScrollToPosAw"); })
@@ -120,9 +121,10 @@ namespace Sytenex.Tests
 				.AddDx(aw => { Assert.AreEqual(DomElement.DocumentScrollTop(), 2010 - DomElement.WindowHeight() + 5, "ScrollInViewAw brings the element's bottom into view"); })
 				.AddDl(aw => DomElement.ScrollInViewAw(aw, far))
 				.AddAw(de.ScrollToAw, far)
-				.AddDx(aw => { Assert.AreEqual(DomElement.DocumentScrollTop(), 1998, "ScrollToAw goes to the element's top"); })
+				.AddDx(aw => { Assert.AreEqual(DomElement.DocumentScrollTop(), 1998, "ScrollToAw goes to the element's top"); start = new Date().GetTime(); })
 				.AddAw(de.FadeOutAw, 30)
-				.AddDx(aw => { Assert.IsTrue(de.Element.Is(":visible") && !de.Select(".Jar").Is(":visible"), "FadeOutAw fades the jar only"); de.ShowJar(); })
+				.Sleep(50)
+				.AddDx(aw => { Assert.IsTrue(de.Element.Is(":visible") && !de.Select(".Jar").Is(":visible") && new Date().GetTime() - start >= 80, "FadeOutAw fades the jars only, and is done once for both"); de.ShowJar(); })
 				.AddAw(de.SlideUpAw, 30)
 				.AddDx(aw => { Assert.IsFalse(de.Select(".Jar").Is(":visible"), "SlideUpAw"); })
 				.AddAw(de.SlideDownAw, 30)
@@ -202,6 +204,13 @@ namespace Sytenex.Tests
 			Assert.AreEqual(jQuery.Select("#HiderSpinner").Length, 1, "the inner off keeps it");
 			jQuery.Document.Trigger("Spinner", false);
 			Assert.AreEqual(jQuery.Select("#HiderSpinner, #HiderSurface").Length, 0, "the last off removes the spinner and its hider");
+			jQuery.Document.Trigger("Spinner", false);
+			Cluster.Hider(true);
+			Cluster.Hider(true);
+			bool one = jQuery.Select("#HiderSurface").Length == 1;
+			Cluster.Hider(false);
+			Cluster.Hider(false);
+			Assert.IsTrue(one && jQuery.Select("#HiderSurface").Length == 0, "an extra off changes nothing, so the hider still nests");
 			bool ready = false;
 			Window.SetTimeout(() => { ready = true; }, 60);
 			Cluster.SpinWaitOn(() => {
