@@ -52,8 +52,8 @@ public static class ExpandoPlugin
 				e.PreventDefault();
 			};
 
-			if (options.side == "left") eMark.PrependTo(jQuery.This.Children("dt"));
-			else eMark.AppendTo(jQuery.This.Children("dt"));
+			if (options.side == "left") eMark = eMark.PrependTo(jQuery.This.Children("dt"));
+			else eMark = eMark.AppendTo(jQuery.This.Children("dt"));
 
 			(options.fullSurface ? eMark.Parent() : eMark).Click(delegate(jQueryEvent e) {
 				var tDd = jQuery.This.Closest("dt").Next("dd");

@@ -160,7 +160,7 @@ public static class jQueryJewlExtensions
     {
         return jQuery.Current
 	        .Bind("click.swallowed", e => {Sytenex.Classes.DomElement.CancelEvent(e);})
-	        .Bind("doubleclick.swallowed", e => {Sytenex.Classes.DomElement.CancelEvent(e);})
+	        .Bind("dblclick.swallowed", e => {Sytenex.Classes.DomElement.CancelEvent(e);})
 	        .Bind("mousedown.swallowed", e => {Sytenex.Classes.DomElement.CancelEvent(e);})
 	        .Bind("mouseup.swallowed", e => {Sytenex.Classes.DomElement.CancelEvent(e);})
 	        .Bind("mouseover.swallowed", e => {Sytenex.Classes.DomElement.CancelEvent(e);})
@@ -215,11 +215,11 @@ public static class jQueryJewlExtensions
 		if (ths.GetDataValue("GigMu1") == null)
 			ths.Bind("mouseleave.Gears",e => {
 				// Detach, not remove, keeps the element's data and handlers for the next clone,
-				// and only the wrapper is destroyed.
+				// and only the latest call's wrapper is destroyed.
 				ths.Detach();
 				var fn = (Action)ths.GetDataValue("GearsOff");
 				if(fn != null) fn();
-				el.Remove();
+				((jQueryObject)ths.GetDataValue("GigMu2")).Remove();
 			});
 
 		ths.Data("GigMu1", ths);

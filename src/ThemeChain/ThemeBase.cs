@@ -49,7 +49,7 @@ namespace ThemeChain
 		public static string MediaImgUri = "Scripts/Media/Img";
 		public static string BaseUri = (IsStaticPage ? Uri.Front(Uri.Front(Window.Location.Href)) : Uri.Front(Window.Location.Href)) + "/";
 
-		public static string BaseName { get { string n = Uri.End(Uri.Front(Window.Location.Href)); return IsStaticPage ? Uri.End(Uri.Front(n)) : n; } }
+		public static string BaseName { get { string n = Uri.Front(Window.Location.Href); return Uri.End(IsStaticPage ? Uri.Front(n) : n); } }
 		public static string KeyPrefix { get { return Uri.End(Uri.Front(Window.Location.Href).Replace("/pages", "")); } }
 		public static string CuratePasswordKey { get { return KeyPrefix + "/CuratePassword"; } }
 

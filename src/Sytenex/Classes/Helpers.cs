@@ -48,7 +48,7 @@ namespace Sytenex.Classes
             }
             else
             {
-                var dicta = (Dictionary)a;
+                var dicta = (Dictionary)(a = a ?? new Dictionary());
                 var dictb = (Dictionary)b;
 
                 foreach (KeyValuePair<string, object> kv in dictb)

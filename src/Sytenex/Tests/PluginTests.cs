@@ -55,11 +55,12 @@ namespace Sytenex.Tests
 		public void EventsAndMouse()
 		{
 			int doc = 0, fn = 0;
-			jQuery.Document.Bind("click.PluginTest mousedown.PluginTest", e => { doc++; });
+			jQuery.Document.Bind("click.PluginTest mousedown.PluginTest dblclick.PluginTest", e => { doc++; });
 			Jewl swallow = J("<div/>");
 			swallow.SwallowAllMouseEvents();
 			swallow.Click();
 			swallow.Trigger("mousedown");
+			swallow.Trigger("dblclick");
 			Jewl click = J("<div/>");
 			click.SwallowClick(e => { fn++; });
 			click.Trigger("mousedown");
@@ -90,6 +91,9 @@ namespace Sytenex.Tests
 			Assert.IsTrue(menu.Parent().Is(".GigMu.MenuZee") && menu.Parent().GetOffset().Top == 77, "CloneToBody shows the element in a wrapper at the target");
 			menu.Trigger("mouseleave");
 			Assert.IsTrue(off && menu.Parent().Length == 0 && jQuery.Select(".GigMu").Length == 0, "and takes it away on mouseleave");
+			menu.CloneToBody(target);
+			menu.Trigger("mouseleave");
+			Assert.AreEqual(jQuery.Select(".GigMu").Length, 0, "a later clone's wrapper goes too");
 			el.Remove(); target.Remove();
 		}
 
@@ -142,7 +146,14 @@ namespace Sytenex.Tests
 			Assert.IsTrue(right.Find("dd").Is(":visible") && right.Find("dt").Children().Last().GetHtml() == "▼", "options: open, mark on the right");
 			right.Find("dt").Click();
 			Assert.IsFalse(right.Find("dd").Is(":visible"), "with fullSurface the whole title toggles");
-			dl.Remove(); right.Remove();
+			jQueryObject two = jQuery.FromHtml("<dl><dt>A</dt><dd>a</dd><dt>B</dt><dd>b</dd></dl>").AppendTo(Document.Body);
+			two.Plugin<ExpandoObject>().Expando();
+			jQueryObject first = two.Find(".expandoPluginMark").First();
+			first.Click();
+			bool opened = two.Find("dd").First().Is(":visible") && first.GetHtml() == "▼";
+			first.Click();
+			Assert.IsTrue(opened && !two.Find("dd").First().Is(":visible") && first.GetHtml() == "►", "with two titles the first title's mark opens and closes too");
+			dl.Remove(); right.Remove(); two.Remove();
 		}
 
 		public void HelpersAndText()
@@ -155,6 +166,8 @@ namespace Sytenex.Tests
 			object merged = Helpers.ClassExtend(Json.Parse("{\"x\":1,\"o\":{\"p\":1},\"l\":[1,{\"q\":1}]}"), Json.Parse("{\"o\":{\"r\":2},\"l\":[9,{\"s\":3}],\"y\":\"n\"}"));
 			Assert.AreEqual(Json.Stringify(merged), "{\"x\":1,\"o\":{\"p\":1,\"r\":2},\"l\":[9,{\"q\":1,\"s\":3}],\"y\":\"n\"}", "ClassExtend merges deeply");
 			Assert.IsTrue(Helpers.ClassExtend(1, "b") == (object)"b" && Json.Stringify(Helpers.ListExtend(null, (List<object>)Json.Parse("[1]"))) == "[1]", "a plain value replaces; ListExtend starts a list");
+			Assert.AreEqual(Json.Stringify(Helpers.ClassExtend(Json.Parse("{\"title\":\"Shop\"}"), Json.Parse("{\"colors\":{\"bg\":\"navy\"}}"))) + Json.Stringify(Helpers.ListExtend(null, (List<object>)Json.Parse("[{\"w\":1}]"))),
+				"{\"title\":\"Shop\",\"colors\":{\"bg\":\"navy\"}}[{\"w\":1}]", "an object that the target lacks is made and filled");
 			Script.Literal("window.HelperA = { a: 1 }; window.HelperB = { b: 2 }");
 			Helpers.StaticInheritClass("HelperA", "HelperB");
 			Assert.IsTrue((bool)Script.Literal("window.HelperA === window.HelperB && window.HelperB.a === 1 && window.HelperB.b === 2"), "StaticInheritClass");

@@ -54,6 +54,13 @@ namespace Sytenex.Tests
 				"false ../ db test test test/CuratePassword", "ThemeBase's paths for a page outside /pages/");
 			Assert.AreEqual(ThemeBase.BaseUri, Uri.Host + "/site/test/", "BaseUri");
 			Assert.IsFalse(ThemeBase.IsLocalhost, "127.0.0.1 is not one of the development hosts");
+			jQueryObject frame = jQuery.FromHtml("<iframe src='/site/test/fixtures/pages/item.html'/>").AppendTo(Document.Body);
+			frame.Bind("load", e => {
+				Assert.AreEqual(Script.Literal("{0}.baseName + ' ' + {0}.keyPrefix", Script.Literal("{0}[0].contentWindow.ThemeBase", frame)), "fixtures fixtures", "on a page under /pages/, BaseName is the folder above it, as KeyPrefix");
+				frame.Remove();
+				TestEngine.ResumeOnAsyncCompleted();
+			});
+			TestEngine.WaitForAsyncCompletion();
 		}
 
 		public void PageActionStoresAFunctionToRun()
