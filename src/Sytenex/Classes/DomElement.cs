@@ -378,12 +378,12 @@ namespace Sytenex.Classes
 
         /// <summary>
         /// Runs once from the static initializer. It queues adding an off-screen focus target
-        /// through Await, so document.body is not touched synchronously. While the initializer
-        /// runs, OthrFocsCrtd is still false, so this returns true.
+        /// through Await, so document.body is not touched synchronously, and it waits until the body
+        /// exists. While the initializer runs, OthrFocsCrtd is still false, so this returns true.
         /// </summary>
         static bool CreateOtherFocus()
         {
-            new Await().AddDx(a =>
+            new Await().WaitDx(() => Document.Body != null).AddDx(a =>
             {
                 _otherFocusEl = jQuery.FromHtml(@"<div id='OtherFocus' tabindex='98989898' style='position:absolute;top:-10000px;left:-10000px;width:1px;height:1px'/>").AppendTo(Document.Body);
         }).Commit();

@@ -57,8 +57,11 @@ namespace Sytenex.Tests
 			jQueryObject frame = jQuery.FromHtml("<iframe src='/site/test/fixtures/pages/item.html'/>").AppendTo(Document.Body);
 			frame.Bind("load", e => {
 				Assert.AreEqual(Script.Literal("{0}.baseName + ' ' + {0}.keyPrefix", Script.Literal("{0}[0].contentWindow.ThemeBase", frame)), "fixtures fixtures", "on a page under /pages/, BaseName is the folder above it, as KeyPrefix");
-				frame.Remove();
-				TestEngine.ResumeOnAsyncCompleted();
+				new Await().WaitDx(() => Script.Literal("{0}[0].contentWindow.document.getElementById('OtherFocus')", frame) != null, 1000).AddDx(a => {
+					Assert.IsTrue(Script.Literal("{0}[0].contentWindow.document.getElementById('OtherFocus')", frame) != null, "with the library in the head and a slow script after it, the focus target is added once the body exists");
+					frame.Remove();
+					TestEngine.ResumeOnAsyncCompleted();
+				}).Commit();
 			});
 			TestEngine.WaitForAsyncCompletion();
 		}
