@@ -42,8 +42,8 @@ namespace Sytenex
         static Dirt()
         {
             // Takes the first path segment as the site folder; for "/blog/page" this gives
-            // "/blog/", and for "/" it gives "//".
-            FrontUrl = "/" + Window.Location.Pathname.Split("/")[1] + "/";
+            // "/blog/", and for "/" it gives "/".
+            FrontUrl = ("/" + Window.Location.Pathname.Split("/")[1] + "/").Replace("//", "/");
             SiteUrl = Uri.Join(Uri.Host, FrontUrl);
             UserId = "";
             Email = "";

@@ -11,6 +11,7 @@ namespace Sytenex
         public void ReadLocalFilesAw(Await awp, System.Collections.Generic.List<LocalFile> files, Action<LocalFile, string> fn)
         {
             _uploadCnt = files.Count;
+            if (_uploadCnt == 0) awp.Done();
 
             foreach (LocalFile file in files)
             {

@@ -6,7 +6,7 @@ namespace Sytenex.Classes
     public static class Constants
     {
         // Graphic icons, used widely:
-        public const string UpMark = "&#x25C3;";
+        public const string UpMark = "&#x25B2;";
         public const string DownMark = "&#x25BC;";
         public const string LeftMark = "&#x25C4;";
         public const string RightMark = "&#x25BA;";

@@ -19,7 +19,7 @@ namespace Sytenex.Classes
             el.CSS(new Dictionary("color", "",
                                   "background-color", "",
                                   "border-color", "",
-                                  "border-size", "",
+                                  "border-width", "",
                                   "font-size", "100%",
                                   "font", "inherit",
                                   "vertical-align", "baseline"));
@@ -45,7 +45,7 @@ namespace Sytenex.Classes
             {
                 string[] p = frag.Split(":");
                 if (string.IsNullOrEmpty(p[0])) continue;
-                string v = (p[1] ?? "").Trim();
+                string v = frag.Substr(p[0].Length + 1).Trim();
                 el.CSS(p[0].Trim(), v == "null" ? "" : v);
             }
         }

@@ -76,7 +76,7 @@ namespace Sytenex.Classes
         /// </summary>
         public static string OuterHtml(jQueryObject el)
         {
-            if ((bool)Script.Literal("{0}[0].hasOwnProperty('outerHTML')", el))
+            if ((bool)Script.Literal("'outerHTML' in {0}[0]", el))
                 return (string)Script.Literal("{0}[0].outerHTML", el);
 
             var img = jQuery.FromHtml("<div/>").InsertAfter(el);
@@ -318,7 +318,7 @@ namespace Sytenex.Classes
         /// <summary>
         /// Each binding gets a unique namespaced event, "keydown." plus LclId. The event name is
         /// stored on this under "KeyToken" plus the key code. Passing a null fn unbinds the stored
-        /// event for that key code.
+        /// event for that key code; a new fn replaces it.
         /// </summary>
         public void AddKeyEvent(int keyCode, Action<jQueryEvent> fn, Dictionary qualifiers)
         {
@@ -327,6 +327,7 @@ namespace Sytenex.Classes
             if (fn == null)
             {   RemKeyEvent((string)Type.GetField(this, eventKey));
                 return;}
+            if (Type.GetField(this, eventKey) != null) RemKeyEvent((string)Type.GetField(this, eventKey));
             var newEv = "keydown." + LclId;
             // Every entry in qualifiers, such as ctrlKey, must equal the same field on the event.
             // An empty qualifiers dictionary matches any event with the key code. Matching events

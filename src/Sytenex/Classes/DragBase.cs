@@ -72,8 +72,7 @@ namespace Sytenex.Classes
             StOffsetY = e.PageY - StartHt;
             StartAbsolutePos = element.GetOffset();
             StartRelativePos = element.Position();
-            // Integer division: a 300x150 element gives 150/300 = 0, so any height under the width
-            // yields 0, not 0.5.
+            // The script's division is not truncated: a 300x150 element gives 0.5.
             WdHtRatio = StartHt / StartWd;
 
             // With no drag callback, moving repositions the handle at the element's bottom-right

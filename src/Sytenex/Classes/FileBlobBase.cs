@@ -124,7 +124,7 @@ namespace Sytenex.Classes {
             // that request clears the flag, so calls to one file run one at a time; any path that
             // never resets Xfr for this key would stall every later call to it.
             if (Xfr[fullKey]) {
-                Action fu = delegate { RetrieveBlobStringAw(awp, partitionKey, rowKey); };
+                Action fu = delegate { RetrieveBlobStringAw(awp, partitionKey, rowKey, opts); };
                 Window.SetTimeout(fu, 13);
                 return;
             }

@@ -44,7 +44,7 @@ namespace Sytenex.Classes
 			var theta = lon1 - lon2;
 			var radtheta = (Math.PI * theta / 180);
 			double dist = Math.Sin(radlat1) * Math.Sin(radlat2) + Math.Cos(radlat1) * Math.Cos(radlat2) * Math.Cos(radtheta);
-			dist = Math.Acos(dist);
+			dist = Math.Acos(Math.Min(dist, 1));
 			dist = dist * 180 / Math.PI;
 			dist = dist * 60 * 1.1515;
 			if (unit == "K")

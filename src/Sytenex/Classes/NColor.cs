@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Serialization;
 
 
 namespace Sytenex.Classes
@@ -59,20 +60,20 @@ namespace Sytenex.Classes
                 {
                     a = new[] { "0", "0", "0", "0" };
                 }
-                else if (c.IndexOf("rgba") == 0) a = (string[])(object)Script.Eval(c.ReplaceRegex((RegularExpression)Script.Literal("/^rgba\\((\\d+),\\s*(\\d+),\\s*(\\d+),\\s*([.\\d]+)\\)$/"), "['$1','$2','$3','$4']"));
-                else if (c.IndexOf("rgb") == 0) a = (string[])(object)Script.Eval(c.ReplaceRegex((RegularExpression)Script.Literal("/^rgb\\((\\d+),\\s*(\\d+),\\s*(\\d+)\\)$/"), "['$1','$2','$3','1']"));
+                else if (c.IndexOf("rgba") == 0) a = (string[])Json.Parse(c.ReplaceRegex((RegularExpression)Script.Literal("/^rgba\\((\\d+),\\s*(\\d+),\\s*(\\d+),\\s*([.\\d]+)\\)$/"), "[\"$1\",\"$2\",\"$3\",\"$4\"]"));
+                else if (c.IndexOf("rgb") == 0) a = (string[])Json.Parse(c.ReplaceRegex((RegularExpression)Script.Literal("/^rgb\\((\\d+),\\s*(\\d+),\\s*(\\d+)\\)$/"), "[\"$1\",\"$2\",\"$3\",\"1\"]"));
                 else if (c.IndexOf("#") == 0)
                 {
-                    if (c.Length == 7) a = (string[])(object)Script.Eval(c.ReplaceRegex((RegularExpression)Script.Literal("/^#([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])$/i"), "['$1','$2','$3','1']"));
-                    else if (c.Length == 4) a = (string[])(object)Script.Eval(c.ReplaceRegex((RegularExpression)Script.Literal("/^#([\\dA-F])([\\dA-F])([\\dA-F])$/i"), "['$1$1','$2$2','$3$3','1']"));
+                    if (c.Length == 7) a = (string[])Json.Parse(c.ReplaceRegex((RegularExpression)Script.Literal("/^#([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])$/i"), "[\"$1\",\"$2\",\"$3\",\"1\"]"));
+                    else if (c.Length == 4) a = (string[])Json.Parse(c.ReplaceRegex((RegularExpression)Script.Literal("/^#([\\dA-F])([\\dA-F])([\\dA-F])$/i"), "[\"$1$1\",\"$2$2\",\"$3$3\",\"1\"]"));
                     else if (c.Length == 9)
                     {
-                        a = (string[])(object)Script.Eval(c.ReplaceRegex((RegularExpression)Script.Literal("/^#([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])$/i"), "['$2','$3','$4','$1']"));
+                        a = (string[])Json.Parse(c.ReplaceRegex((RegularExpression)Script.Literal("/^#([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])([\\dA-F][\\dA-F])$/i"), "[\"$2\",\"$3\",\"$4\",\"$1\"]"));
                         a[3] = (Number.ParseInt(a[3], 16) / 255.0).ToString().Substr(0, 4);
                     }
                     else if (c.Length == 5)
                     {
-                        a = (string[])(object)Script.Eval(c.ReplaceRegex((RegularExpression)Script.Literal("/^#([\\dA-F])([\\dA-F])([\\dA-F])([\\dA-F])$/i"), "['$2$2','$3$3','$4$4','$1$1']"));
+                        a = (string[])Json.Parse(c.ReplaceRegex((RegularExpression)Script.Literal("/^#([\\dA-F])([\\dA-F])([\\dA-F])([\\dA-F])$/i"), "[\"$2$2\",\"$3$3\",\"$4$4\",\"$1$1\"]"));
                         a[3] = (Number.ParseInt(a[3], 16) / 255.0).ToString().Substr(0, 4);
                     }
                 }

@@ -22,7 +22,7 @@ namespace Sytenex.Classes
 
 		public static string AddCommas(string num)
 		{
-			return num.ReplaceRegex((RegularExpression)Script.Literal(@"/(\d)(?=(\d\d\d)+(?!\d))/g"), "$1,");
+			return num.ReplaceRegex((RegularExpression)Script.Literal(@"/(?<!\.\d*)(\d)(?=(\d\d\d)+(?!\d))/g"), "$1,");
 		}
 
 		public const string Placeholder = "<b>&nbsp;</b>";

@@ -45,7 +45,7 @@ namespace Sytenex.Classes
 		}
 
 		static readonly RegularExpression AllowedTagsRx = (RegularExpression)Script.Literal(
-			@"/(<\/?(?:b|i|u|em|h[0-9]|p|blockquote|abbr|acronym|address|cite|code|del|dfn|sub|sup|strike|big|small|pre|xmp|strong|ul|ol|li|dl|dt|dd|span(?:\s[^>]*)?|img(?:\s[^>]+))>)|(<)|(>)|(&(?:#[0-9]+|[a-z]+);|&)/gi");
+			@"/(<\/?(?:b|i|u|em|h[0-9]|p|blockquote|abbr|acronym|address|cite|code|del|dfn|sub|sup|strike|big|small|pre|xmp|strong|ul|ol|li|dl|dt|dd|span(?:\s(?![^>]*\bon\w*\s*=)[^>]*)?|img(?:\s(?![^>]*\bon\w*\s*=)[^>]+))>)|(<)|(>)|(&(?:#[0-9]+|[a-z]+);|&)/gi");
 
 		public static string SanitizeTags(string txt)
 		{
@@ -84,7 +84,7 @@ namespace Sytenex.Classes
 		public static string Shorten(string txt)
 		{
 			txt = txt ?? "";
-			return txt.Substr(0, 30) + "..." + txt.Substr(Math.Max(txt.Length - 30, 0));
+			return txt.Length <= 60 ? txt : txt.Substr(0, 30) + "..." + txt.Substr(Math.Max(txt.Length - 30, 0));
 		}
 	}
 }

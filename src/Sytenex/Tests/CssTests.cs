@@ -50,6 +50,8 @@ namespace Sytenex.Tests
 			Assert.AreEqual(to.GetCSS("display") + " " + to.GetCSS("width"), "block 33px", "Clone copies all of from's styles");
 			Css.Fill(to, "color: rgb(1, 2, 3); width: 10px; padding-top: null");
 			Assert.AreEqual(to.GetCSS("color") + " " + Css.Pint(to, "width") + " " + to[0].Style.GetField("paddingTop"), "rgb(1, 2, 3) 10 ", "Fill sets each property, null clears");
+			Css.Fill(to, "background-image: url(" + Uri.Host + "/site/images/sizor.png)");
+			Assert.AreEqual(to.GetCSS("background-image"), "url(\"" + Uri.Host + "/site/images/sizor.png\")", "Fill keeps a value with a colon in it");
 			Css.ResetCss(to);
 			Assert.AreEqual(to[0].Style.GetField("color") + "|" + to[0].Style.GetField("verticalAlign"), "|baseline", "ResetCss");
 			from.Remove();

@@ -57,11 +57,13 @@ namespace Sytenex.Tests
 			jQueryEvent ctrlEnter = StateTests.Key(13, new Dictionary("ctrlKey", true));
 			jQuery.Document.Trigger(ctrlEnter);
 			jQuery.Document.Trigger(StateTests.Key(27, new Dictionary()));
+			de.EscapeKeyAction(e => { keys += "esc2,"; });
+			jQuery.Document.Trigger(StateTests.Key(27, new Dictionary()));
 			de.AddKeyEvent(13, null);
 			de.AddKeyEvent(27, null);
 			jQuery.Document.Trigger(StateTests.Key(13, new Dictionary("ctrlKey", true)));
 			jQuery.Document.Trigger(StateTests.Key(27, new Dictionary()));
-			Assert.AreEqual(keys, "ctrl-enter,esc,", "a key event fires only with its qualifiers, until removed");
+			Assert.AreEqual(keys, "ctrl-enter,esc,esc2,", "a key event fires only with its qualifiers, a new one replaces it, until removed");
 			Assert.IsTrue((bool)Script.Literal("{0}.isPropagationStopped()", ctrlEnter), "a handled key event is cancelled");
 			Assert.IsTrue(de.ObjectsHave(new Dictionary("a", 1), new Dictionary("a", 1, "b", 2)) && !de.ObjectsHave(new Dictionary("a", 1), new Dictionary("a", 2)) && de.ObjectsHave(new Dictionary(), null), "ObjectsHave compares the first object's keys");
 		}

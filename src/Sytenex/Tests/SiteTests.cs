@@ -60,7 +60,12 @@ namespace Sytenex.Tests
 				new Await().WaitDx(() => Script.Literal("{0}[0].contentWindow.document.getElementById('OtherFocus')", frame) != null, 1000).AddDx(a => {
 					Assert.IsTrue(Script.Literal("{0}[0].contentWindow.document.getElementById('OtherFocus')", frame) != null, "with the library in the head and a slow script after it, the focus target is added once the body exists");
 					frame.Remove();
-					TestEngine.ResumeOnAsyncCompleted();
+					jQueryObject root = jQuery.FromHtml("<iframe src='/site/test/fixtures/pages/item.html#root'/>").AppendTo(Document.Body);
+					root.Bind("load", e2 => {
+						Assert.AreEqual(Script.Literal("{0}.frontUrl + ' ' + {0}.sytenexPluginUrl", Script.Literal("{0}[0].contentWindow.Sytenex.Dirt", root)), "/ /wp-content/plugins/belrinia-sytenex/", "on a page at the site root, FrontUrl is /");
+						root.Remove();
+						TestEngine.ResumeOnAsyncCompleted();
+					});
 				}).Commit();
 			});
 			TestEngine.WaitForAsyncCompletion();

@@ -36,7 +36,7 @@ namespace Sytenex.Tests
 			Assert.AreEqual(Strings.WordJoin(" a ", null), "a", "WordJoin");
 			Assert.AreEqual(Strings.Reduce("  a  "), " a ", "Reduce");
 			Assert.AreEqual(Strings.Times(3, "ab"), "ababab", "Times");
-			Assert.AreEqual(Strings.Shorten("x"), "x...x", "Shorten");
+			Assert.AreEqual(Strings.Shorten("x") + "|" + Strings.Shorten(Strings.Times(31, "ab")), "x|" + Strings.Times(15, "ab") + "..." + Strings.Times(15, "ab"), "Shorten keeps short text and cuts long text in the middle");
 			Assert.AreEqual(Strings.FnStringify(new Dictionary("a", 1)), "{\"a\":1}", "FnStringify");
 			Assert.AreEqual(Transform.Htmlize("a <b> & c\nd"), "a&nbsp;&lt;b&gt;&nbsp;&amp;&nbsp;c<br/>d", "Htmlize escapes each character once");
 			Assert.AreEqual(Transform.Htmlize("<b>", true), "<b>", "Htmlize passes the text when asked");
@@ -50,6 +50,8 @@ namespace Sytenex.Tests
 		{
 			Assert.AreEqual(Strings.SanitizeTags("<b>x</b><script>y</script> & z &amp; <img src='a'>"),
 				"<b>x</b>&lt;script&gt;y&lt;/script&gt; &amp; z &amp; <img src='a'>", "other tags and lone ampersands are escaped");
+			Assert.AreEqual(Strings.SanitizeTags("<span class='c'>a</span><span onclick='go()'>b</span>"),
+				"<span class='c'>a</span>&lt;span onclick='go()'&gt;b</span>", "a tag with an event handler is escaped");
 		}
 
 		public void UriParts()
