@@ -84,7 +84,7 @@ namespace Sytenex.Classes
 		public static string Shorten(string txt)
 		{
 			txt = txt ?? "";
-			return txt.Length <= 60 ? txt : txt.Substr(0, 30) + "..." + txt.Substr(Math.Max(txt.Length - 30, 0));
+			return txt.Length <= 60 ? txt : txt.Substr(0, 30) + "..." + txt.Substr(txt.Length - 30);
 		}
 	}
 }
