@@ -413,7 +413,7 @@ namespace Awaiter {
             // A parallel step must call Done itself. Exceptions are sent to ThrowEx unless
             // PassExceptions lets them propagate.
             _parallelActions.Add(aw => {
-                LogDoFn((object)fn);
+                LogDoFn(fn);
                 if (Await.PassExceptions) {
                     fn(aw);
                 }
@@ -440,7 +440,7 @@ namespace Awaiter {
                 _serialSaved = new List<AwaitDelegate>();
             }
             _serialSaved.Add(aw => {
-                LogDoFn((object)fn);
+                LogDoFn(fn);
                 if (Await.PassExceptions) {
                     fn(aw);
                 }
@@ -466,7 +466,7 @@ namespace Awaiter {
                 _serialSaved = new List<AwaitDelegate>();
             }
             _serialSaved.Add(aw => {
-                LogDoFn((object)fn);
+                LogDoFn(fn);
                 if (Await.PassExceptions) {
                     fn(aw);
                     aw.Done();
@@ -493,7 +493,7 @@ namespace Awaiter {
                 _serialSaved = new List<AwaitDelegate>();
             }
             _serialSaved.Add(aw => {
-                LogDoFn((object)fn, arg1, arg2, arg3);
+                LogDoFn(fn, arg1, arg2, arg3);
                 if (Await.PassExceptions) {
                     fn(aw, arg1, arg2, arg3);
                 }
@@ -515,7 +515,7 @@ namespace Awaiter {
         public Await QueFn(Action fn) {
             Await my = this;
             Que(aw => {
-                LogDoFn((object)fn);
+                LogDoFn(fn);
                 if (Await.PassExceptions) {
                     fn();
                     aw.Done();
@@ -540,7 +540,7 @@ namespace Awaiter {
                 _serialSaved = new List<AwaitDelegate>();
             }
             _serialSaved.Add(aw => {
-                LogDoFn((object)fn, arg1, arg2);
+                LogDoFn(fn, arg1, arg2);
                 if (Await.PassExceptions) {
                     fn(arg1, arg2);
                     aw.Done();

@@ -211,7 +211,7 @@ namespace Sytenex
             Action<FbResponse> rslt = delegate(FbResponse rsp)
             {
                 AuthStatus = rsp.status;
-                AuthResponse = (FbAuthResponse)(object)jQuery.Extend(new Dictionary(), rsp.authResponse);
+                AuthResponse = (FbAuthResponse)jQuery.Extend(new Dictionary(), rsp.authResponse);
                 Classes.Inform.Debug("Login authResponse {0}", Classes.Rx.PrettyJson(AuthResponse));
                 GetScope(delegate
                 {

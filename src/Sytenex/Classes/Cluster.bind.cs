@@ -283,13 +283,11 @@ namespace Sytenex.Classes {
       return this;
     }
     static double Shaker(int x, int t, int b, int c, int d) {
-      // The integer cast truncates the sine to -1, 0 or 1, so the offset jumps between these steps
-      // instead of moving smoothly.
-      return c * (int)Math.Sin(t / d * 3 * 4 * (Math.PI / 2)) + b;
+      return c * Math.Sin(t / d * 3 * 4 * (Math.PI / 2)) + b;
     }
 
     public Actor Viewit(string url) {
-      return (Actor)(object)new Actor().FromHtml("<div/>")
+      return (Actor)new Actor().FromHtml("<div/>")
                         .Html("<iframe src='" + url + "&output=embed' frameborder='0' width='480' height='389' allowfullscreen='false' webkitallowfullscreen='false'></iframe>")
                         .AppendTo(Element);
     }
@@ -323,14 +321,14 @@ namespace Sytenex.Classes {
     }
 
     #region Dups (replacements as ref Actor)
-    public Actor Html(string html) { return (Actor)(object)base.Html(html); }
-    public Actor Append(jQueryObject el) { return (Actor)(object)base.Append(el); }
-    public Actor Prepend(jQueryObject el) { return (Actor)(object)base.Prepend(el); }
+    public Actor Html(string html) { return (Actor)base.Html(html); }
+    public Actor Append(jQueryObject el) { return (Actor)base.Append(el); }
+    public Actor Prepend(jQueryObject el) { return (Actor)base.Prepend(el); }
     [AlternateSignature]
     public extern Actor AppendTo(string sel);
-    public Actor AppendTo(jQueryObject el) { return (Actor)(object)base.AppendTo(el); }
-    public Actor PrependTo(jQueryObject el) { return (Actor)(object)base.PrependTo(el); }
-    public Actor AddClass(string classNames) { return (Actor)(object)base.AddClass(classNames); }
+    public Actor AppendTo(jQueryObject el) { return (Actor)base.AppendTo(el); }
+    public Actor PrependTo(jQueryObject el) { return (Actor)base.PrependTo(el); }
+    public Actor AddClass(string classNames) { return (Actor)base.AddClass(classNames); }
     #endregion Dups
 
     protected virtual bool TrackingDone { get { return _trackingDone; } set { _trackingDone = value; } }

@@ -335,7 +335,7 @@ namespace Sytenex.Classes
             jQueryEventHandler fnh = (e) => { if (e.Which == keyCode && this.ObjectsHave(qualifiers,e)) { CancelEvent(e); fn(e);}};
             var jqd = jQuery.FromObject(jQuery.Document);
             jqd.Bind(newEv, fnh);
-            Type.SetField(this, eventKey, (object)newEv);
+            Type.SetField(this, eventKey, newEv);
         }
 
 

@@ -71,7 +71,7 @@ namespace Sytenex.Classes
             if ((bool)Storage.GetLocal("DevStopOnError")) Script.Literal("debugger");
             if((bool)Type.GetField(ex, "mylogged") || ex.Message.IndexOf(IsLoggedTxt) != -1) return;
             try {
-                if(msg.IndexOf(((object)ex).ToString()) == -1) msg += " : " + ex;
+                if(msg.IndexOf(ex.ToString()) == -1) msg += " : " + ex;
                 Inform.RawError(msg);
                 Type.SetField(ex, "mylogged", true);
                 msg += IsLoggedTxt;

@@ -34,7 +34,7 @@ namespace Sytenex.Classes
 
 		public static double Round(double v, double sig)
 		{
-			return (int)Math.Round(v * (int)Math.Pow(10, sig)) / (int)Math.Pow(10, sig);
+			return Math.Round(v * Math.Pow(10, sig)) / Math.Pow(10, sig);
 		}
 
 		public static double Distance(double lat1, double lon1, double lat2, double lon2, string unit)

@@ -18,7 +18,7 @@ namespace Sytenex.Classes
 		{
 			// Start time of the page, used as the zero for the millisecond offsets that prefix
 			// debug lines.
-			InitialTm = (int)(new Date()).GetTime();
+			InitialTm = new Date().GetTime();
 			// The debug switch is read once from local storage, so changing it takes effect only
 			// after the page reloads.
 			SytenexDebug = (bool)Storage.GetLocal("SytenexDebug");
@@ -37,7 +37,7 @@ namespace Sytenex.Classes
 		    // Output carries a "D" tag and the milliseconds since load, e.g. "D1520: saved" at
 		    // 1.52 s.
 		    if(SytenexDebug)
-            	Script.Literal("if (window.console) console.warn({0})", string.Format("D" + ((int)(new Date()).GetTime() - InitialTm) + ": " + msg, v1, v2, v3, v4));
+            	Script.Literal("if (window.console) console.warn({0})", string.Format("D" + (new Date().GetTime() - InitialTm) + ": " + msg, v1, v2, v3, v4));
 		}
         [AlternateSignature]
 		public static extern void Trace(string msg);
@@ -109,7 +109,7 @@ namespace Sytenex.Classes
 			try
 			{
 				// Debug adds its own time prefix as well, so the line shows the offset twice.
-				Debug("D" + ((int)(new Date()).GetTime() - InitialTm) + ": Dump of object \"{0}\"", 
+				Debug("D" + (new Date().GetTime() - InitialTm) + ": Dump of object \"{0}\"", 
 					Script.IsValue(name)? name : "Type=" + item.GetType());
 				string itemJson = Rx.PrettyJson(item);
 				Script.Literal("if (window.console) console.log({0})", itemJson);
@@ -138,12 +138,12 @@ namespace Sytenex.Classes
         private static readonly int InitialTm;
         public static void MarkSt()
         {
-            _mark = (int)(new Date()).GetTime();
+            _mark = new Date().GetTime();
         }
 
         public static void Mark()
         {
-            int now = (int)(new Date()).GetTime();
+            int now = new Date().GetTime();
             // Seconds since the last MarkSt or Mark, e.g. 2500 ms shows as 2.5; it then resets the
             // mark, so calls in a row time each step.
             Debug("Mark {0}", (now - _mark) / 1000.0);

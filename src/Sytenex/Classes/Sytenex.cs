@@ -32,11 +32,11 @@ namespace Sytenex.Classes {
 			}
 			protected override void MousemoveEv (jQueryEvent e) {
 				// Width is never below minwidth.
-				this.mh = (Int32)Math.Max(e.PageX - this.StOffsetX, (Number)this.minwidth);
+				this.mh = Math.Max(e.PageX - this.StOffsetX, this.minwidth);
 				// Height follows the pointer, but never below minheight, unless KeepPropo is set
 				// and Shift is up; then it is mh times WdHtRatio, rounded (mh 200, ratio 0.75
 				// gives 150).
-				this.mt = (Int32)((!this.KeepPropo || e.ShiftKey) ? Math.Max(e.PageY - this.StOffsetY, (Number)this.minheight) : Math.Round((Number)(this.mh * this.WdHtRatio)));
+				this.mt = (int)((!this.KeepPropo || e.ShiftKey) ? Math.Max(e.PageY - this.StOffsetY, this.minheight) : Math.Round(this.mh * this.WdHtRatio));
 				this.element.Width(this.mh).Height(this.mt);
 				base.MousemoveEv(e);
 			}

@@ -213,9 +213,9 @@ namespace Sytenex.Classes
 		}
 
 		#region Dups (replacements as ref Truple)
-		public Truple AddClass(string classNames) { return (Truple)(object)base.AddClass(classNames); }
-		public Truple AppendTo(Truple el) { return (Truple)(object)base.AppendTo(el); }
-		public Truple Append(jQueryObject el) { return (Truple)(object)base.Append(el); }
+		public Truple AddClass(string classNames) { return (Truple)base.AddClass(classNames); }
+		public Truple AppendTo(Truple el) { return (Truple)base.AppendTo(el); }
+		public Truple Append(jQueryObject el) { return (Truple)base.Append(el); }
 		#endregion Dups
 
 		public new Truple FromHtml(string html)
