@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using jQueryApi;
+using Sytenex.Classes;
 
 /// <summary>
 /// A simple plugin to turn a definition list into an expando component.
@@ -10,9 +11,6 @@ public static class ExpandoPlugin
 {
 	public static jQueryObject Expando(ExpandoOptions customOptions)
 	{
-		var closedSide = "&#x25C4;";
-		var openSide = "&#x25BA;";
-		var arrowsUpDown = "&#x25BC;";
 		var eMarkClass = "expandoPluginMark";
 		// Default settings
 		var options = new ExpandoOptions {
@@ -24,9 +22,9 @@ public static class ExpandoPlugin
 		options = jQuery.ExtendObject(new ExpandoOptions(), options, customOptions);
 		// Setup some defaults
 		if (Script.IsNullOrUndefined(options.openMark))
-			options.openMark = arrowsUpDown;
+			options.openMark = Constants.DownMark;
 		if (Script.IsNullOrUndefined(options.closedMark))
-			options.closedMark = options.side == "left" ? openSide : closedSide;
+			options.closedMark = options.side == "left" ? Constants.RightMark : Constants.LeftMark;
 		// Do stuff for every element
 		return jQuery.Current.Each((i, element) => {
 			jQueryObject eMark = jQuery.FromHtml("<span/>")

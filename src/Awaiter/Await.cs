@@ -785,7 +785,6 @@ namespace Awaiter {
 
         #region Special Actions
         public Await LoadAndDo(string url, string className, Dictionary opts, jQueryEvent e) {
-            Await my = this;
             opts = opts ?? new Dictionary();
             LoadScript(url);
             AddDx(delegate {

@@ -321,35 +321,32 @@ div.PnxPop.SytenexPopInfo div.SytenexPopHandle {
         public static void Aw(Await awp, Action<PopOptions> fn) {
             Pop p = new Pop();
             p._awp = awp;
-            PopOptions o = p.Opt;
-            o.Set(fn);
+            p.Opt.Set(fn);
             p.Configure();
         }
         jQueryEventHandler OkFn() {
-            jQueryEventHandler c = null;
             jQueryEventHandler okFn = Opt.OkFn;
             if (okFn != null || Opt.Ok) {
                 Opt.Ok = true;
-                return c ?? (c = e => {
+                return e => {
                     _success = true;
                     if (okFn != null) okFn(e);
                     Opt.OkFn = null;
                     Close();
-                });
+                };
             }
             return null;
         }
         jQueryEventHandler CancelFn() {
-            jQueryEventHandler c = null;
             jQueryEventHandler cancelFn = Opt.CancelFn;
             if (cancelFn != null || Opt.Cancel) {
                 Opt.Cancel = true;
-                return c ?? (c = e => {
+                return e => {
                     _success = false;
                     if (cancelFn != null) cancelFn(e);
                     Opt.CancelFn = null;
                     Close();
-                });
+                };
             }
             return null;
         }

@@ -442,7 +442,7 @@ namespace Sytenex.Classes
             // Polls every 13 ms until the condition holds or the deadline passes. fn runs once
             // either way, so it must check for itself whether the condition was met.
             if (new Date().GetTime() <= dt && !ok)
-            {   Action a = null; a = () => WaitOn(fn, condition, -dt); Defer(a, 13);}
+            {   Defer(() => WaitOn(fn, condition, -dt), 13);}
             else fn(result);}
 
         public static bool IsjQueryObject(object o) {

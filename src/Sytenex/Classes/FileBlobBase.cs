@@ -32,7 +32,6 @@ namespace Sytenex.Classes {
 
         private static readonly Dictionary<string, int> ModTime = new Dictionary<string, int>();
         private static readonly Dictionary<string, bool> Xfr = new Dictionary<string, bool>();
-        private static Action fu;
         
         private static string GetUrl { get { return Uri.Join(ThemeBase.AppUri, "/file.get.php"); } }
         private static string PutUrl { get { return Uri.Join(ThemeBase.AppUri, "/file.put.php"); } }
@@ -124,8 +123,7 @@ namespace Sytenex.Classes {
             // that request clears the flag, so calls to one file run one at a time; any path that
             // never resets Xfr for this key would stall every later call to it.
             if (Xfr[fullKey]) {
-                Action fu = delegate { RetrieveBlobStringAw(awp, partitionKey, rowKey, opts); };
-                Window.SetTimeout(fu, 13);
+                Window.SetTimeout(delegate { RetrieveBlobStringAw(awp, partitionKey, rowKey, opts); }, 13);
                 return;
             }
 
@@ -233,8 +231,7 @@ namespace Sytenex.Classes {
             // partition/row is pending, so priorTime below is taken after the earlier call has
             // updated ModTime.
             if (Xfr[fullKey]) {
-                Action fu = delegate { FileBlobBase.OutPkgStringAw(awp, pm); };
-                Window.SetTimeout(fu, 13);
+                Window.SetTimeout(delegate { FileBlobBase.OutPkgStringAw(awp, pm); }, 13);
                 return;
             }
 
