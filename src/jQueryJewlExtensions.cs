@@ -187,16 +187,16 @@ public static class jQueryJewlExtensions
 
     public static jQueryObject FitIntoWindow()
     {
-        int toss = jQuery.FromObject(Window.Document).GetScrollTop();
-		int olss = jQuery.FromObject(Window.Document).GetScrollLeft();
+        int scrollTop = jQuery.FromObject(Window.Document).GetScrollTop();
+		int scrollLeft = jQuery.FromObject(Window.Document).GetScrollLeft();
 		int top = jQuery.Current.GetOffset().Top;
 		int left = jQuery.Current.GetOffset().Left;
 		// Clamp to the top-left of the viewport first, then the bottom-right; if the element is
 		// larger than the window, the second clamp wins.
-		top = (int)Math.Max(top, toss);
-		left = (int)Math.Max(left, olss);
-		top = (int)Math.Min(top, toss + jQuery.FromObject(Window.Self).GetInnerHeight() - jQuery.Current.GetOuterHeight());
-		left = (int)Math.Min(left, olss + jQuery.FromObject(Window.Self).GetInnerWidth() - jQuery.Current.GetOuterWidth());
+		top = (int)Math.Max(top, scrollTop);
+		left = (int)Math.Max(left, scrollLeft);
+		top = (int)Math.Min(top, scrollTop + jQuery.FromObject(Window.Self).GetInnerHeight() - jQuery.Current.GetOuterHeight());
+		left = (int)Math.Min(left, scrollLeft + jQuery.FromObject(Window.Self).GetInnerWidth() - jQuery.Current.GetOuterWidth());
 		jQuery.Current.CSS("top", top + "px");
 		return jQuery.Current.CSS("left", left + "px");
     }

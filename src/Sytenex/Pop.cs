@@ -183,8 +183,8 @@ div.PnxPop.SytenexPopInfo div.SytenexPopHandle {
             if (_awp != null) _awp.Done(_success);
         }
         [AlternateSignature]
-        private extern void OOk();
-        void OOk(jQueryEvent e) {
+        private extern void OkEv();
+        void OkEv(jQueryEvent e) {
             _success = true;
             Close();
         }
@@ -217,7 +217,7 @@ div.PnxPop.SytenexPopInfo div.SytenexPopHandle {
             if (Opt.Width > 0) Element.CSS(new Dictionary("width", Opt.Width));
             if (Opt.Ok) {
                 Element.AddClass("PnxPopHasButtons");
-                jQuery.FromHtml("<button class='OkBtn'/>").AppendTo(Element).Html(Opt.OkFace ?? "Ok").Click(OOk);
+                jQuery.FromHtml("<button class='OkBtn'/>").AppendTo(Element).Html(Opt.OkFace ?? "Ok").Click(OkEv);
             }
             if (Opt.Cancel) {
                 Element.AddClass("PnxPopHasButtons");

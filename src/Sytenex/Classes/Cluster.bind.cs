@@ -336,7 +336,7 @@ namespace Sytenex.Classes {
     #region Follow
     public Actor FollowMouse() {
       UnfollowMouse();
-      FollowDelegate = FollowDelegate2;
+      FollowDelegate = MouseMoveEv;
       jQuery.FromObject(Window.Self).Bind("mousemove.actor", FollowDelegate);
       Followable();
       StartActing();
@@ -356,7 +356,7 @@ namespace Sytenex.Classes {
       return this;
     }
 
-    private void FollowDelegate2(jQueryEvent e) {
+    private void MouseMoveEv(jQueryEvent e) {
       MouseY = e.PageY;
       MouseX = e.PageX;
       // Movement after a detected stop clears the stop state, so the next pause can be detected

@@ -18,7 +18,7 @@ namespace Sytenex.Classes
         public static string LclId { get { return IdTime + "x" +( ++_idCnt); } }
         public static bool BrowserDebug { get { return (bool)Storage.GetLocal("BrowserDebug"); } }
         const int SlideDown = 250;
-        static readonly bool OthrFocsCrtd = CreateOtherFocus();
+        static readonly bool OtherFocusCreated = CreateOtherFocus();
         static readonly int IdTime = new Date().GetTime();
         static bool _efpCheck, _efpRelative;
         static int _idCnt;
@@ -79,11 +79,11 @@ namespace Sytenex.Classes
             if ((bool)Script.Literal("'outerHTML' in {0}[0]", el))
                 return (string)Script.Literal("{0}[0].outerHTML", el);
 
-            var img = jQuery.FromHtml("<div/>").InsertAfter(el);
-            el.AppendTo(img);
-            var ret = img[0].InnerHTML;
-            el.InsertBefore(img);
-            img.Remove();
+            var wrapper = jQuery.FromHtml("<div/>").InsertAfter(el);
+            el.AppendTo(wrapper);
+            var ret = wrapper[0].InnerHTML;
+            el.InsertBefore(wrapper);
+            wrapper.Remove();
             return ret;
         }
 
@@ -380,7 +380,7 @@ namespace Sytenex.Classes
         /// <summary>
         /// Runs once from the static initializer. It queues adding an off-screen focus target
         /// through Await, so document.body is not touched synchronously, and it waits until the body
-        /// exists. While the initializer runs, OthrFocsCrtd is still false, so this returns true.
+        /// exists. While the initializer runs, OtherFocusCreated is still false, so this returns true.
         /// </summary>
         static bool CreateOtherFocus()
         {
@@ -388,7 +388,7 @@ namespace Sytenex.Classes
             {
                 _otherFocusEl = jQuery.FromHtml(@"<div id='OtherFocus' tabindex='98989898' style='position:absolute;top:-10000px;left:-10000px;width:1px;height:1px'/>").AppendTo(Document.Body);
         }).Commit();
-            return !OthrFocsCrtd;
+            return !OtherFocusCreated;
         }
 
         /// <summary>

@@ -615,9 +615,9 @@ namespace Sytenex.Classes {
                 .AddAw(new Action<Await, string, string>(RetrieveBlobStringAw), partitionKey, rowKey)
                 .HandleDl("Ajax Load Error", Await.RethrowAw)
                 .AddDx((aw) => {
-                    string s3 = CleanListData((string)aw.Result);
+                    string listText = CleanListData((string)aw.Result);
                     // A null read gives a null list; an empty file gives an empty array.
-                    awp.Result = aw.Result != null ? Json.Parse("[" + s3 + "]") : null;
+                    awp.Result = aw.Result != null ? Json.Parse("[" + listText + "]") : null;
                 })
                 .Commit(awp);
         }

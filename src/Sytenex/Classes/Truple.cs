@@ -47,8 +47,8 @@ namespace Sytenex.Classes
 
 		public static void ScoopDataTo(object data){
 
-			var tuple = jQuery.Select("body .Truple .Input") ;
-			tuple.Each(
+			var inputs = jQuery.Select("body .Truple .Input") ;
+			inputs.Each(
 				delegate (int a, Element b) {
 					
 					var fname = (string)jQuery.This.GetDataValue("fieldName");
@@ -96,8 +96,8 @@ namespace Sytenex.Classes
 
 		public static void EachTruple(ElementInterruptibleIterationCallback fn)
 		{
-			var Truples = jQuery.Select("body .Truple");
-			Truples.Each(fn);
+			var truples = jQuery.Select("body .Truple");
+			truples.Each(fn);
 		}
 
 		public static void EachInput(ElementInterruptibleIterationCallback fn)
