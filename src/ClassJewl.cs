@@ -4,7 +4,7 @@ using System.Html;
 using System.Runtime.CompilerServices;
 using jQueryApi;
 
-/// <summary>Declare all the names jquery.jewl exports directly manuplated by C# </summary>
+/// <summary>Declare all the names jquery.jewl exports directly manipulated by C# </summary>
 [Imported][ScriptName("jQuery")]
 public sealed class Jewl : jQueryObject
 {

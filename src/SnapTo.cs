@@ -2,12 +2,12 @@ using System.Html;
 using System.Runtime.CompilerServices;
 using jQueryApi;
 
-/// <summary>compatibility layer for SnapTo Jquery extention</summary>
+/// <summary>compatibility layer for SnapTo jQuery extension</summary>
 [Imported][ScriptName("jQuery")]
 public sealed class SnapTo : jQueryObject
 {
     #region Native
-    public jQueryObject SnapCollect(string fliter) { return null;}
+    public jQueryObject SnapCollect(string filter) { return null;}
     public jQueryObject SnapDump() { return null; }
     /// <summary>
     /// Returns an array of doubles rather than a single value, so callers must index the result.

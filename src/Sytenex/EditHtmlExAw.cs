@@ -123,7 +123,7 @@ div.SytenexEditContent textarea {
             EAwp.Done(false);
         }
 
-        protected virtual void Cont(jQueryEvent e) { }  // enter was presed tp continue after ok
+        protected virtual void Cont(jQueryEvent e) { }  // Enter was pressed to continue after OK
 
         protected virtual void Next(jQueryEvent e) { } // moved down
 

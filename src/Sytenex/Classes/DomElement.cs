@@ -290,7 +290,7 @@ namespace Sytenex.Classes
 
         public static Element ElementFromPoint(int x, int y)
         {
-            // since elementFromPoint is poorly implemented for the 'relative' versions of scolling alignments
+            // since elementFromPoint is poorly implemented for the 'relative' versions of scrolling alignments
             if (!(bool)Script.Literal("document.elementFromPoint"))
                 return null;
             // The probe can only tell relative from absolute coordinates while the page is

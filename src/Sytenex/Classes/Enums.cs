@@ -10,9 +10,9 @@ namespace Sytenex.Classes
 	public delegate bool BoolAction();
     //ActionB - when a Button object is delegated to Await
 	public delegate bool ActionB(object value);
-    //ActionO - when an object is delegated to Await, and isn't proven BoolAction or ActionB, it's concidered an ActionO
+    //ActionO - when an object is delegated to Await, and isn't proven BoolAction or ActionB, it's considered an ActionO
 	public delegate object ActionO(object value);
-    //EasingDelegate - in case there ar future easing
+    //EasingDelegate - in case there are future easings
 	public delegate double EasingDelegate(int t, int millisecondsSince, int startValue, int endValue, int totalDuration);
     //KeyAction - ControlEdit and SwallowClick keydelegate target
     public delegate void KeyAction(jQueryEvent e);

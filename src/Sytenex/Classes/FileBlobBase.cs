@@ -253,7 +253,7 @@ namespace Sytenex.Classes {
             parms["backupName"] = pm.rowKey + "-" + new Date().GetTime() + FileExt;
             // A ready-made content64 is sent as is; otherwise the content is passed through Encode
             // and base64.
-            parms["content64"] = pm.content64 ?? Encoder.Encode64(Encode(pm.content)); // session 10: winner: base64
+            parms["content64"] = pm.content64 ?? Encoder.Encode64(Encode(pm.content));
             string devpass = (string)Storage.GetLocal("DevPassword");
             if (!String.IsNullOrEmpty(devpass)) parms["devPassword"] = devpass;
 
