@@ -17,7 +17,7 @@ namespace Sytenex.Tests
 		static Awaiter.AwaitDelegate gf;
 		static Awaiter.AwaitDelegate gg;
 
-		public void TestMethod1()
+		public void TestStepsAndHandler()
 		{
 			Assert.ExpectAsserts(6);
 			new Awaiter.Await()
@@ -67,10 +67,10 @@ namespace Sytenex.Tests
 			TestEngine.WaitForAsyncCompletion();
 		}
 
-		public void TestMethod2()
+		public void TestAsyncWait()
 		{
 			TestEngine.WaitForAsyncCompletion();
-			Assert.IsTrue(true, "TestMethod2");
+			Assert.IsTrue(true, "TestAsyncWait");
 			TestEngine.ResumeOnAsyncCompleted();
 		}
 	}

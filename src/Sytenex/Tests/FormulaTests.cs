@@ -6,7 +6,7 @@ using Sytenex.Classes;
 namespace Sytenex.Tests
 {
 	[SuppressMessage("Microsoft.Performance", "CA1812", Justification = "Tests don't have internal consumers. They're only compiled into .test.js scripts.")]
-	internal sealed class Tests1 : TestClass
+	internal sealed class FormulaTests : TestClass
 	{
 		public void TestFormulas()
 		{
