@@ -193,10 +193,10 @@ public static class jQueryJewlExtensions
 		int left = jQuery.Current.GetOffset().Left;
 		// Clamp to the top-left of the viewport first, then the bottom-right; if the element is
 		// larger than the window, the second clamp wins.
-		top = (int)Math.Max(top, scrollTop);
-		left = (int)Math.Max(left, scrollLeft);
-		top = (int)Math.Min(top, scrollTop + jQuery.FromObject(Window.Self).GetInnerHeight() - jQuery.Current.GetOuterHeight());
-		left = (int)Math.Min(left, scrollLeft + jQuery.FromObject(Window.Self).GetInnerWidth() - jQuery.Current.GetOuterWidth());
+		top = Math.Max(top, scrollTop);
+		left = Math.Max(left, scrollLeft);
+		top = Math.Min(top, scrollTop + jQuery.FromObject(Window.Self).GetInnerHeight() - jQuery.Current.GetOuterHeight());
+		left = Math.Min(left, scrollLeft + jQuery.FromObject(Window.Self).GetInnerWidth() - jQuery.Current.GetOuterWidth());
 		jQuery.Current.CSS("top", top + "px");
 		return jQuery.Current.CSS("left", left + "px");
     }

@@ -313,7 +313,7 @@ namespace Sytenex.Classes {
         // The end position is the larger of the measured left position and the CSS left value. The
         // slide starts 150px to the left of it, but no further right than 10px. For example, endAt
         // 400 starts at 10px.
-        int endAt = (int)Math.Max(el.Position().Left, Number.ParseInt(el.GetCSS("left")));
+        int endAt = Math.Max(el.Position().Left, Number.ParseInt(el.GetCSS("left")));
         el.Show()
         .CSS(new Dictionary("left", Math.Min(10, endAt - 150) + "px", "visibility", "visible"))
         .Animate(new Dictionary("left", endAt + "px"), 150, EffectEasing.Linear, () => awp.Done());
